@@ -1,0 +1,6 @@
+namespace Telrerix.Api
+{
+    class Context
+    {
+    }
+}

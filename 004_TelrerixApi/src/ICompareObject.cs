@@ -1,0 +1,7 @@
+namespace Telrerix.Api
+{
+    public interface ICompareObject
+    {
+        string Tag { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telrerix.Api
+{
+    public interface IOnPropertyChanged
+    {
+        void OnPropertyChanged(IUser use);
+    }
+}

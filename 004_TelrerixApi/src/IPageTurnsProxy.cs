@@ -1,0 +1,7 @@
+namespace Telrerix.Api
+{
+    public interface IPageTurnsProxy
+    {
+        void GoToPage(MenuItemModel arg);
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Drawing;
+using System.IO;
+
+namespace Telrerix.Api
+{
+    public sealed class Image
+    {
+
+        public static void Base64StringToImage(string path, string name, string base64Code)
+        {
+            if (!Directory.Exists(path))
+                Directory.CreateDirectory(path);
+
+            try
+            {
+                byte[] imageBytes = Convert.FromBase64String(base64Code);
+                using (MemoryStream ms = new MemoryStream(imageBytes))
+                {
+                    System.Drawing.Image.FromStream(ms).Save(System.IO.Path.Combine(path, name));
+                }
+            }
+            catch
+            {
+
+            }
+
+        }
+    }
+}
