@@ -8,7 +8,6 @@
  * them.
  */
 using Layui.Core.Base;
-using LayuiFundamentalElement.Views.SysSet2;
 using LayuiTemplate.Global;
 using Newtonsoft.Json;
 using Telrerix.Api;

@@ -9,7 +9,7 @@
  * when the viewed day is today.
  */
 using Layui.Core.Base;
-using LayuiFundamentalElement.Views.RecordView;
+using static LayuiFundamentalElement.Views.RecordView;
 using LayuiTemplate.Enum;
 using LayuiTemplate.Global;
 using Telrerix.Api;
