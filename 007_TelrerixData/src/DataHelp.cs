@@ -20,7 +20,8 @@ namespace Telrerix.Data
 
         private Dictionary<Type, object> daos = new Dictionary<Type, object>();
         private const int version = 3;
-        private string[] updates = new string[] { "" };
+        private string[] updates = new string[] { "", "", "",
+            "CREATE VIEW IF NOT EXISTS v_psk_result AS SELECT * FROM psk_result" };
 
         private Type[] tables = new Type[]{
             typeof(Config),
@@ -159,6 +160,11 @@ namespace Telrerix.Data
                 LogUtils.Error(this.GetType(), e);
                 return null;
             }
+        }
+
+        public T getDAO<T>()
+        {
+            return (T)getDAO(typeof(T));
         }
 
         public bool Copy(string destFile)
