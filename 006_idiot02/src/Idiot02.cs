@@ -1,5 +1,5 @@
 /*
- * Converts one analyser message into a Result: it drops fixed bytes from each end of the buffer,
+ * Converts one analyser message into a Result: it drops fixed bytes from each end of the bytes received,
  * decodes the rest as GBK text, splits it on '#', and copies fields by position into the sample
  * and a single item. ResultFactory creates an empty Result and passes it to createResult, which
  * fills it in place.
@@ -31,8 +31,8 @@ namespace idiot02
 		public static void createResult(Result r, byte[] buffer, int count, string ip)
 		{
             // Skip(10) drops the first 10 bytes, and the Take count removes another 5 from the
-            // end; a 100-byte buffer keeps bytes 10 to 94, which is 85 bytes.
-            byte[] nData = buffer.Skip(10).Take(buffer.Length - 15).ToArray();
+            // end of the count bytes received; a 100-byte message keeps bytes 10 to 94, which is 85 bytes.
+            byte[] nData = buffer.Skip(10).Take(count - 15).ToArray();
             string nStr = Encoding.GetEncoding("GBK").GetString(nData, 0, nData.Length);
 
 

@@ -35,7 +35,7 @@ namespace Telrerix.Data.convertor
                 result.MD5 = MD5Utils.encryption(str);
 
                 PipeParser parser = new PipeParser();
-                EncodingCharacters encChars = new EncodingCharacters('|', "UTF-8");
+                EncodingCharacters encChars = new EncodingCharacters('|', "^~\\&");
                 ADT_A01 msg = parser.Parse(str) as ADT_A01;
                 if (msg != null)
                 {

@@ -50,5 +50,10 @@ namespace Telrerix.Data.model
             get;
             set;
         }
+        public string Timestamp
+        {
+            get;
+            set;
+        }
     }
 }

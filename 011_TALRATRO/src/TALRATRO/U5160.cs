@@ -9,9 +9,7 @@ using System.Globalization;
 using NHapi.Base.Parser;
 using NHapi.Model.V24.Message;
 using NHapi.Base.Model;
-using NHapi.Base.Log;
 using NHapi.Model.V24.Segment;
-using NHapi.Model.V24.Group;
 using NHapi.Model.V24.Datatype;
 using Telrerix.Data.entity;
 using Telrerix.Resource;
@@ -34,7 +32,7 @@ namespace TALRATRO
 
             result.MD5 = MD5Utils.encryption(msg);
             PipeParser parser = new PipeParser();
-            EncodingCharacters encoding = new EncodingCharacters('|', "UTF-8");
+            EncodingCharacters encoding = new EncodingCharacters('|', "^~\\&");
 
             NHapi.Model.V24.Message.ADT_A01 adt = parser.Parse(msg) as NHapi.Model.V24.Message.ADT_A01;
             LogUtils.Info(typeof(U5160), "adt is null :" + (adt == null));

@@ -8,7 +8,6 @@ using NHapi.Base.Model;
 using NHapi.Base.Parser;
 using NHapi.Model.V24.Message;
 using NHapi.Model.V24.Segment;
-using NHapi.Model.V24.Group;
 using NHapi.Model.V24.Datatype;
 using Newtonsoft.Json;
 using TALRATRO;
