@@ -15,7 +15,8 @@ namespace LayuiApp
         private const int BroadcastPort = 9090; // 广播端口
         private UdpClient _udpClient;
         private CancellationTokenSource _cts;
-        private readonly IPAddress _broadcastIp = IPAddress.Broadcast; // 255.255.255.255
+        private readonly IPAddress _broadcastIp = System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"] == null
+            ? IPAddress.Broadcast : IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"]); // 255.255.255.255 unless App.config sets BroadcastAddress
         private Telrerix.Data.dao.ConfigDAO ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
 
         private static readonly DateTime _unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -57,7 +58,7 @@ namespace LayuiApp
                
                 while (!_cts.IsCancellationRequested)
                 {
-                    var port = ud.GetConfigByName("_lis_port_").Value;
+                    var port = ud.GetConfigByName("_lis_port_")?.Value;
                     if (string.IsNullOrEmpty(port))
                     {
                         port = "6000";
