@@ -21,16 +21,16 @@ namespace Spire.Doc.Documents
 
     public class Paragraph : DocumentObject, IParagraph
     {
-        internal Paragraph(W.Paragraph element) : base(element, DocumentObjectType.Paragraph) { Paragraph1 = element; }
+        internal Paragraph(W.Paragraph element) : base(element, DocumentObjectType.Paragraph) { ParagraphElement = element; }
 
-        internal W.Paragraph Paragraph1 { get; }
+        internal W.Paragraph ParagraphElement { get; }
 
         public string Text
         {
-            get { return string.Concat(Paragraph1.Descendants<W.Text>().Select(t => t.Text)); }
+            get { return string.Concat(ParagraphElement.Descendants<W.Text>().Select(t => t.Text)); }
             set
             {
-                foreach (W.Run run in Paragraph1.Elements<W.Run>().ToList()) run.Remove();
+                foreach (W.Run run in ParagraphElement.Elements<W.Run>().ToList()) run.Remove();
                 if (!string.IsNullOrEmpty(value)) AppendText(value);
             }
         }
@@ -38,12 +38,12 @@ namespace Spire.Doc.Documents
         public TextRange AppendText(string text)
         {
             var run = new W.Run(new W.RunProperties(), new W.Text(text ?? "") { Space = SpaceProcessingModeValues.Preserve });
-            Paragraph1.AppendChild(run);
+            ParagraphElement.AppendChild(run);
             return new TextRange(run);
         }
 
         /// <summary>The paragraph's runs: pictures and text ranges.</summary>
-        public DocumentObjectCollection ChildObjects => new DocumentObjectCollection(Paragraph1.Elements<W.Run>()
+        public DocumentObjectCollection ChildObjects => new DocumentObjectCollection(ParagraphElement.Elements<W.Run>()
             .Select(r => r.Descendants<W.Drawing>().Any() ? (DocumentObject)new DocPicture(r) : new TextRange(r)));
     }
 }

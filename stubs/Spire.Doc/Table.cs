@@ -164,7 +164,6 @@ namespace Spire.Doc
             var table = new W.Table(new W.TableProperties(new W.TableWidth { Width = "5000", Type = W.TableWidthUnitValues.Pct }, borders,
                 new W.TableLayout { Type = W.TableLayoutValues.Fixed }), new W.TableGrid());
             W.Paragraph last = Element.Elements<W.Paragraph>().LastOrDefault();
-            if (last == null) Element.AppendChild(new W.Paragraph());
             if (last != null && !last.Elements<W.Run>().Any()) Element.InsertBefore(table, last);
             else { Element.AppendChild(table); Element.AppendChild(new W.Paragraph()); }
             return new Table(table);
@@ -249,20 +248,7 @@ namespace Spire.Doc.Formatting
         private Border Get<T>() where T : W.BorderType, new()
         {
             T element = parent.GetFirstChild<T>();
-            if (element == null)
-            {
-                element = new T { Val = W.BorderValues.Single };
-                if (parent is W.TableCellBorders cb)
-                {
-                    if (element is W.TopBorder t) cb.TopBorder = t; else if (element is W.LeftBorder l) cb.LeftBorder = l;
-                    else if (element is W.BottomBorder b) cb.BottomBorder = b; else cb.RightBorder = element as W.RightBorder;
-                }
-                else if (parent is W.TableBorders tb)
-                {
-                    if (element is W.TopBorder t) tb.TopBorder = t; else if (element is W.LeftBorder l) tb.LeftBorder = l;
-                    else if (element is W.BottomBorder b) tb.BottomBorder = b; else tb.RightBorder = element as W.RightBorder;
-                }
-            }
+            if (element == null) parent.AddChild(element = new T { Val = W.BorderValues.Single });
             return new Border(element);
         }
 
