@@ -74,10 +74,8 @@ namespace NHapi.Base.Model
 
         protected T GetField<T>(int position, int repetition = 0) where T : IType, new()
         {
-            string text = position < fields.Count ? fields[position] : "";
-            string[] reps = text.Split(enc.RepetitionSeparator);
             T value = new T();
-            string rep = repetition < reps.Length ? reps[repetition] : "";
+            string rep = GetText(position, repetition);
             if (value is AbstractComposite c) c.Parse(rep, enc, false);
             else if (value is AbstractPrimitive p) p.Value = rep.Length == 0 ? null : rep;
             return value;
