@@ -181,8 +181,8 @@ namespace LayuiFundamentalElement.ViewModels
             }
         }
         /// <summary>
-        /// The sample is looked up first because its SampleID is needed to remove item results
-        /// after the sample row is gone. Item results are removed only when the sample delete
+        /// The sample is looked up first; its item results are stored under its InfoUUID, the id
+        /// given here. Item results are removed only when the sample delete
         /// reports success, and nothing is removed when no sample has this ID. The reload runs in
         /// every case and also clears Date through ExecuteLoadedCommand.
         /// </summary>
@@ -196,7 +196,7 @@ namespace LayuiFundamentalElement.ViewModels
             {
                 if (dao.DeleteOldData(id))
                 {
-                    itemResultDAO.DeleteOldData(sam.SampleID);
+                    itemResultDAO.DeleteOldData(id);
                 }
             }
             ExecuteLoadedCommand();

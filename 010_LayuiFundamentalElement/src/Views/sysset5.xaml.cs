@@ -11,6 +11,7 @@ using LayuiTemplate.Global;
 using Telrerix.Data;
 using Telrerix.Data.dao;
 using Telrerix.Data.entity;
+using Expression = Telrerix.Data.entity.Expression;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
