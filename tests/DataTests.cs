@@ -136,6 +136,9 @@ namespace Telrerix.Tests
             var range = new ItemResultRange { Tag = "T" + mark, Name = "Glucose", Min = 1.5, Max = 3 };
             Assert.True(Dao<RangeDAO>().SaveAll(new List<ItemResultRange> { range }));
             Assert.Equal(3, Dao<RangeDAO>().GetAll(mark).Single().Max);
+            // a row added in the grid and never saved has no id: deleting it removes no other row
+            Assert.False(Dao<RangeDAO>().delete(null));
+            Assert.Single(Dao<RangeDAO>().GetAll(mark));
             Assert.True(Dao<RangeDAO>().delete(range.RangeUUID));
             Assert.Empty(Dao<RangeDAO>().GetAll(mark));
 

@@ -130,14 +130,13 @@ namespace SqlSugar
         private readonly List<string> wheres = new List<string>();
         private readonly List<SugarParameter> pars = new List<SugarParameter>();
 
-        public Deleteable(SqlSugarClient client, object pkValue)
+        public Deleteable(SqlSugarClient client) { this.client = client; }
+
+        /// <summary>Deletes only the row with this key: none for a null key, as "= NULL" matches no row.</summary>
+        public Deleteable(SqlSugarClient client, object pkValue) : this(client)
         {
-            this.client = client;
-            if (pkValue != null)
-            {
-                wheres.Add("[" + info.PrimaryKey.Name + "] = @pk");
-                pars.Add(new SugarParameter("@pk", pkValue));
-            }
+            wheres.Add("[" + info.PrimaryKey.Name + "] = @pk");
+            pars.Add(new SugarParameter("@pk", pkValue));
         }
 
         public IDeleteable<T> Where(Expression<Func<T, bool>> expression)

@@ -81,7 +81,7 @@ namespace SqlSugar
 
         public IUpdateable<T> Updateable<T>(T entity) where T : class, new() { return new Updateable<T>(this, entity); }
 
-        public IDeleteable<T> Deleteable<T>() where T : class, new() { return new Deleteable<T>(this, null); }
+        public IDeleteable<T> Deleteable<T>() where T : class, new() { return new Deleteable<T>(this); }
 
         public IDeleteable<T> Deleteable<T>(object primaryKeyValue) where T : class, new() { return new Deleteable<T>(this, primaryKeyValue); }
 
