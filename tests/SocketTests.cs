@@ -71,8 +71,46 @@ namespace Telrerix.Tests
                     socket.start();
                 }
                 Assert.Equal(port, socket.Port);
+                socket.start();
+                Assert.Equal(port, socket.Port);
             }
             finally { socket.ReceivedNewData = null; }
+        }
+
+        [Fact]
+        public void StopWhileAnalysersConnectLeavesTheProcessRunning()
+        {
+            NgSocket socket = NgSocket.getInstance();
+            for (int round = 0; round < 20; round++)
+            {
+                if (!socket.IsRun) socket.start();
+                int port = socket.Port;
+                var clients = new Thread[3];
+                for (int c = 0; c < clients.Length; c++)
+                {
+                    clients[c] = new Thread(() => { try { new TcpClient("127.0.0.1", port).Close(); } catch (SocketException) { } });
+                    clients[c].Start();
+                }
+                Thread.Sleep(round % 4);
+                socket.stop();
+                foreach (Thread client in clients) client.Join();
+            }
+            // a receive thread that failed on a closed socket would have ended the test process by now
+            Thread.Sleep(1000);
+            socket.start();
+            Assert.True(socket.IsRun);
+        }
+
+        [Fact]
+        public void AutoStartSettingOtherThanZeroKeepsTheListenerStopped()
+        {
+            SetConfig("_lis_auto_start_", "1");
+            try
+            {
+                var fresh = (NgSocket)Activator.CreateInstance(typeof(NgSocket), true);
+                Assert.False(fresh.IsRun);
+            }
+            finally { SetConfig("_lis_auto_start_", "0"); }
         }
     }
 }

@@ -17,7 +17,7 @@ namespace LayuiApp
             socket.SocketStateChangedListener = new ConsoleSocketStateListener();
             UdpBroadcastService broadcast = new UdpBroadcastService();
             broadcast.Start();
-            Console.WriteLine("LIS listening on port " + socket.Port + ". Press Enter to stop.");
+            Console.WriteLine((socket.IsRun ? "LIS listening on port " + socket.Port : "LIS not started (_lis_auto_start_)") + ". Press Enter to stop.");
             Console.ReadLine();
             broadcast.Stop();
             socket.stop();
