@@ -136,6 +136,8 @@ namespace Telrerix.Data
 
         public object getDAO(Type type)
         {
+            //analysers' receive threads ask for DAOs at the same time
+            lock (this.daos)
             try
             {
                 object dao = null;

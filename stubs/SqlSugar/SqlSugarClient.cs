@@ -88,7 +88,8 @@ namespace SqlSugar
         internal T Run<T>(string sql, SugarParameter[] pars, Func<SQLiteCommand, T> action)
         {
             Aop.OnLogExecuting?.Invoke(sql, pars);
-            using (var conn = new SQLiteConnection(CurrentConnectionConfig.ConnectionString))
+            // each call has its own connection; one that finds the file locked by another thread's write waits for it
+            using (var conn = new SQLiteConnection(CurrentConnectionConfig.ConnectionString + ";BusyTimeout=30000"))
             {
                 conn.Open();
                 using (SQLiteCommand cmd = conn.CreateCommand())
