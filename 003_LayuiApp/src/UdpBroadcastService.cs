@@ -15,8 +15,8 @@ namespace LayuiApp
         private const int BroadcastPort = 9090; // 广播端口
         private UdpClient _udpClient;
         private CancellationTokenSource _cts;
-        private readonly IPAddress _broadcastIp = System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"] == null
-            ? IPAddress.Broadcast : IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"]); // 255.255.255.255 unless App.config sets BroadcastAddress
+        private static readonly string _broadcastAddress = System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"];
+        private readonly IPAddress _broadcastIp = _broadcastAddress == null ? IPAddress.Broadcast : IPAddress.Parse(_broadcastAddress); // 255.255.255.255 unless App.config sets BroadcastAddress
         private Telrerix.Data.dao.ConfigDAO ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
 
         private static readonly DateTime _unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
