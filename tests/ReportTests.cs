@@ -58,6 +58,21 @@ namespace Telrerix.Tests
             SetConfig("_SortType_", "1");
             Assert.Equal("GLU", WordHelp.getReportData("en_us", id).items.First().Tag);
             SetConfig("_SortType_", "0");
+
+            // stored numbers have a dot as decimal point, whatever the culture the report is made in
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+            try
+            {
+                glu = WordHelp.getReportData("en_us", id).items[4];
+                Assert.Equal(new double?[] { 2.1, 3.9, 6.1 }, new double?[] { glu.Result, glu.Min, glu.Max });
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
+            // an id that matches no stored sample gives a report without sample fields or items
+            ReportDataV2 none = WordHelp.getReportData("en_us", "no-such-sample");
+            Assert.False(none.Parames.ContainsKey("SampleID"));
+            Assert.Empty(none.items);
         }
 
         [Fact]

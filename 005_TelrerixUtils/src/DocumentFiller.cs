@@ -11,7 +11,8 @@ namespace Telrerix.Utils
         public static Spire.Doc.Document getDocument(string path) {
             Spire.Doc.Document doc = new Spire.Doc.Document();
             
-            doc.LoadFromStream(System.IO.File.OpenRead(path), Spire.Doc.FileFormat.Docx);
+            using (System.IO.FileStream stream = System.IO.File.OpenRead(path))
+                doc.LoadFromStream(stream, Spire.Doc.FileFormat.Docx);
           
             return doc;
         }

@@ -31,7 +31,8 @@ namespace Telrerix.Utils
 
                 //创建新的文档对象，并从文件流中读取模板文件
                 Document doc = new Document();
-                doc.LoadFromStream(File.OpenRead(path), FileFormat.Doc);
+                using (FileStream stream = File.OpenRead(path))
+                    doc.LoadFromStream(stream, FileFormat.Doc);
                 doc.Properties.FormFieldShading = true;
 
                 //遍历文档中所有的表单域并填写表单域的值

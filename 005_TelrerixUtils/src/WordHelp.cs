@@ -91,7 +91,8 @@ namespace Telrerix.Utils
                 data.Parames.Add("jd", "");
             }
 
-            doc.LoadFromStream(File.OpenRead(path), FileFormat.Docx);
+            using (FileStream stream = File.OpenRead(path))
+                doc.LoadFromStream(stream, FileFormat.Docx);
 
             //更新公司logo
             replaceLogo(doc, logo);
@@ -250,7 +251,7 @@ namespace Telrerix.Utils
 
             //具体的项目的值
             ItemResultDAO rd = (ItemResultDAO)DataHelp.getInstance().getDAO(typeof(ItemResultDAO));
-            DataTable dt = rd.GetListBySample(sample.InfoUUID);
+            DataTable dt = sample != null ? rd.GetListBySample(sample.InfoUUID) : null;
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
@@ -271,18 +272,18 @@ namespace Telrerix.Utils
                         if (vstr.StartsWith("<"))
                         {
                             item.Flag = "<";
-                            item.Result = Convert.ToDouble(vstr.Replace("<", ""));
+                            item.Result = Convert.ToDouble(vstr.Replace("<", ""), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (vstr.StartsWith(">"))
                         {
                             item.Flag = ">";
-                            item.Result = Convert.ToDouble(vstr.Replace(">", ""));
+                            item.Result = Convert.ToDouble(vstr.Replace(">", ""), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             item.Flag = "";
                             vstr = NumberUtils.RemoveNonLastDecimalPoints(vstr);
-                            item.Result = Convert.ToDouble(vstr);
+                            item.Result = Convert.ToDouble(vstr, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     string range = row["Range"] as string;
@@ -291,8 +292,8 @@ namespace Telrerix.Utils
                         string[] rags = range.Split('-');
                         if (rags.Length == 2)
                         {
-                            item.Min = Convert.ToDouble(cleanPoint(rags[0]));
-                            item.Max = Convert.ToDouble(cleanPoint(rags[1]));
+                            item.Min = Convert.ToDouble(cleanPoint(rags[0]), System.Globalization.CultureInfo.InvariantCulture);
+                            item.Max = Convert.ToDouble(cleanPoint(rags[1]), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
