@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Telrerix.Api;
 using Xunit;
 
@@ -21,6 +23,19 @@ namespace Telrerix.Tests
             Assert.Equal("1234.50", NumberUtils.format("1234.5"));
             Assert.Equal("12.34", NumberUtils.RemoveNonLastDecimalPoints("1.2.34"));
             Assert.Equal("42", NumberUtils.RemoveNonLastDecimalPoints("42"));
+
+            // the same text under any culture: a dot as decimal point and no group separators
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                foreach (string name in new[] { "de-DE", "en-US" })
+                {
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+                    Assert.Equal("1234.50", NumberUtils.format("1234.5"));
+                    Assert.Equal("1234.50", NumberUtils.format(1234.5));
+                }
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Theory]

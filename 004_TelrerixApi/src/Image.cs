@@ -17,7 +17,8 @@ namespace Telrerix.Api
                 byte[] imageBytes = Convert.FromBase64String(base64Code);
                 using (MemoryStream ms = new MemoryStream(imageBytes))
                 {
-                    System.Drawing.Image.FromStream(ms).Save(System.IO.Path.Combine(path, name));
+                    using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
+                        image.Save(System.IO.Path.Combine(path, name));
                 }
             }
             catch

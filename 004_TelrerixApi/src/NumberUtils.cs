@@ -8,12 +8,12 @@ namespace Telrerix.Api
     {
         public static string format(String val)
         {
-            return String.Format("{0:N2}", Double.Parse(val, System.Globalization.CultureInfo.InvariantCulture)).Replace(",", "");
+            return String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:N2}", Double.Parse(val, System.Globalization.CultureInfo.InvariantCulture)).Replace(",", "");
         }
 
         public static string format(double val)
         {
-            return String.Format("{0:N2}", val).Replace(",", ".");
+            return String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:N2}", val).Replace(",", "");
         }
 
         public static string RemoveNonLastDecimalPoints(string input)
