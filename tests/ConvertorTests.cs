@@ -38,6 +38,9 @@ namespace Telrerix.Tests
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 5), r.Sample.CreateTime);
             Assert.Equal(Telrerix.Api.MD5Utils.encryption("AnalyserXM0171"), r.UUID);
             Assert.Equal(r.UUID, r.Sample.InfoUUID);
+            // without a sequence number (MSH-13) the observation time tells messages apart
+            Assert.NotEqual(MessageConvertor.LisProtocal("ip", Hl7("S001", "20250102030405", "")).UUID,
+                MessageConvertor.LisProtocal("ip", Hl7("S001", "20250102040405", "")).UUID);
 
             Assert.Equal(2, r.Items.Count);
             ItemResult glu = r.Items[0];

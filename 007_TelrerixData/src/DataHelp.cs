@@ -102,6 +102,8 @@ namespace Telrerix.Data
                         }
                         catch (Exception e)
                         {
+                            LogUtils.Error(this.GetType(), e);
+                            return ins;
                         }
                     }
                     if (updates.Length >= 3)
@@ -221,11 +223,13 @@ namespace Telrerix.Data
                 string content = Encoding.GetEncoding("GBK").GetString(array.Skip(1).Take(array.Length - 3).ToArray());
                 LogUtils.Warn(this.GetType(), "导入的文字：" + content);
                 Telrerix.Data.model.Result result = MessageConvertor.LisProtocal("127.0.0.1", content);
-                MessageConvertor.saveNewResult(result);
+                if (!MessageConvertor.saveNewResult(result))
+                    return "str101";
                 return string.Format(MultiLanguage.TryFindResource("str100"), result.Sample.CreateTime);
             }
-            catch
+            catch (Exception e)
             {
+                LogUtils.Error(this.GetType(), e);
                 return "str101";
             }
         }

@@ -70,7 +70,7 @@ namespace Telrerix.Data.convertor
 
                     String sendingApplication = msg.MSH.SendingApplication.Components[0] + "";
                     String SendingFacility = msg.MSH.SendingFacility.Components[0] + "";
-                    String messageControlID = msg.MSH.SequenceNumber.Value + "";
+                    String messageControlID = String.IsNullOrEmpty(msg.MSH.SequenceNumber.Value) ? timeTicks : msg.MSH.SequenceNumber.Value;
 
                     result.UUID = MD5Utils.encryption(sendingApplication + SendingFacility + messageControlID);
                     result.SampleNumber = pid.PatientID.Components[0] + "";
