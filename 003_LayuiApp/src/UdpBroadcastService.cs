@@ -58,19 +58,27 @@ namespace LayuiApp
                
                 while (!_cts.IsCancellationRequested)
                 {
-                    var port = ud.GetConfigByName("_lis_port_")?.Value;
-                    if (string.IsNullOrEmpty(port))
+                    // one failed round is reported and the next round runs as usual
+                    try
                     {
-                        port = "6000";
+                        var port = ud.GetConfigByName("_lis_port_")?.Value;
+                        if (string.IsNullOrEmpty(port))
+                        {
+                            port = "6000";
+                        }
+
+                        var ip = IpHelper.GetLocalIPv4Address();
+                        var message = ip + ":" + port + ":" + TimeStampHelper.GetUtcTimeStampMilliseconds();
+                        byte[] data = Encoding.UTF8.GetBytes(message);
+
+                        await _udpClient.SendAsync(data, data.Length, new IPEndPoint(_broadcastIp, BroadcastPort));
+
+                        Console.WriteLine($"定时广播：{message}");
                     }
-                   
-                    var ip = IpHelper.GetLocalIPv4Address();
-                    var message = ip + ":" + port + ":" + TimeStampHelper.GetUtcTimeStampMilliseconds();
-                    byte[] data = Encoding.UTF8.GetBytes(message);
-
-                    await _udpClient.SendAsync(data, data.Length, new IPEndPoint(_broadcastIp, BroadcastPort));
-
-                    Console.WriteLine($"定时广播：{message}");
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine($"定时广播异常：{ex.Message}");
+                    }
 
                     await Task.Delay(intervalMs);
                 }
