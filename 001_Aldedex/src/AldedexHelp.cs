@@ -82,7 +82,7 @@ namespace Aldedex{
                 result.Sample.Remark = "";
             }
             
-            string MachineID = "";
+            string MachineID = getValue(mshDic,9);
             result.Timestamp = getValue(mshDic,9);
             if (string.IsNullOrEmpty(MachineID))
             {
@@ -162,7 +162,7 @@ namespace Aldedex{
             }
             if (listGender != null && listGender.Count > 0)
             {
-                result.Sample.Sex = getValue(pidDic, 8).Equals("1") ? listGender[0].Text : listGender[1].Text;
+                result.Sample.Sex = getValue(pidDic, 8).Equals("1") ? listGender[0].Text : listGender.Count > 1 ? listGender[1].Text : MultiLanguage.TryFindResource("unknown");
             }
             else
             {

@@ -62,7 +62,7 @@ namespace idiot01
             }
             else
             {
-                result.Sample.Sex = "Female";
+                result.Sample.Sex = getValue(dic_PID, 8).Equals("F") ? "Female" : MultiLanguage.TryFindResource("unknown");
             }
             Dictionary<int, string> dic_OBR = dic["OBR"] as Dictionary<int, string>;
 
