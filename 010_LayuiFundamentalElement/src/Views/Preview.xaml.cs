@@ -162,6 +162,7 @@ namespace LayuiFundamentalElement.Views
                 {
                     Console.WriteLine(ex);
                     MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
                 LayDialogParameter dialogParameter = new LayDialogParameter();
                 dialogParameter.Add("Title", MultiLanguage.TryFindResource("notice"));

@@ -196,6 +196,10 @@ namespace LayuiFundamentalElement.Views
                             docViewer2.CloseDocument();
                         }
                     }
+                    else
+                    {
+                        docViewer2.CloseDocument();
+                    }
                 }
             }
             else
@@ -278,9 +282,10 @@ namespace LayuiFundamentalElement.Views
                     catch (Exception ex)
                     {
                         // Any exception in the loop, including FileInfo.Length when no PDF was
-                        // written, is logged and shown; the success notice below still follows.
+                        // written, is logged and shown instead of the success notice below.
                         LogUtils.Error(this.GetType(), ex);
                         MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        return;
                     }
 
 

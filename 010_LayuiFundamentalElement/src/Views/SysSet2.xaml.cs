@@ -3,8 +3,9 @@
  * data grid. The grid's rows and the ListData field are separate copies: every change rebuilds a
  * new ObservableCollection from ListData and assigns it as ItemsSource. Reading goes through
  * doQuery, which deserializes the stored JSON into ListData. Saving reads the rows back from the
- * grid, serializes them and writes them under a key suffixed with the current language. One click
- * handler dispatches all five buttons by control name.
+ * grid with the entries a query hides, serializes them and writes them under a key suffixed with
+ * the current language, which doQuery reads first. One click handler dispatches all five buttons
+ * by control name.
  */
 using LayuiTemplate.Enum;
 using LayuiTemplate.Global;
@@ -46,6 +47,11 @@ namespace LayuiFundamentalElement.Views
         /// </summary>
         private List<NgGender> ListData = new List<NgGender>();
 
+        /// <summary>
+        /// The text of the query that filters the grid, null while it shows the whole list.
+        /// </summary>
+        private string QueryKey;
+
         public SysSet2()
         {
             InitializeComponent();
@@ -69,8 +75,9 @@ namespace LayuiFundamentalElement.Views
                         string queryText = this.input_text.Text;
                         // doQuery refills ListData with every stored entry; ListData is cleared
                         // again right after so only matches remain, and later add or delete work
-                        // on that filtered list.
+                        // on that filtered list. A save keeps the entries the filter hides.
                         var resultData = doQuery();
+                        QueryKey = queryText;
 
                         ListData.Clear();
 
@@ -199,8 +206,8 @@ namespace LayuiFundamentalElement.Views
             //先提取当前DataGrid 数据
             List<NgGender> genders = new List<NgGender>();
             // Saving reads the grid's current view rather than ListData, so the rows the grid
-            // shows (a filtered set after a query) are what get stored; any item that is not an
-            // NgGender is skipped.
+            // shows are what get stored, together with the entries a query hides; any item that
+            // is not an NgGender is skipped.
             var collectionView = CollectionViewSource.GetDefaultView(this.SexDataGrid.ItemsSource);
             if (collectionView != null)
             {
@@ -218,6 +225,8 @@ namespace LayuiFundamentalElement.Views
             }
 
 
+            genders = KeepHidden(new List<NgGender>(doQuery()), genders, QueryKey);
+
             var ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
             Config config = new Config();
 
@@ -230,9 +239,9 @@ namespace LayuiFundamentalElement.Views
 
             this.SexDataGrid.SelectedItem = null;//取消行选中
 
-            // Called for its effect on ListData, which it reloads from the store; the collection
-            // it returns is not assigned to the grid.
-            doQuery();
+            // ListData and the grid show the whole stored list again.
+            this.SexDataGrid.ItemsSource = doQuery();
+            QueryKey = null;
 
             LayDialogParameter param = new LayDialogParameter();
             param.Add("Title", MultiLanguage.TryFindResource("notice"));//通知
@@ -252,7 +261,8 @@ namespace LayuiFundamentalElement.Views
             ObservableCollection<NgGender> sds = new ObservableCollection<NgGender>();
 
             var ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
-            // Reads the plain "_gender_" key, without the language suffix that DoSave adds.
+            // GetConfigByName prefers the key with the current language appended, the one DoSave
+            // writes.
             Config config = ud.GetConfigByName("_gender_");
 
             if (config != null)
@@ -277,6 +287,20 @@ namespace LayuiFundamentalElement.Views
             return sds;
         }
 
+        /// <summary>
+        /// The list to store after a query filtered the grid by queryKey: the stored entries the
+        /// query hid keep their places, and the grid's rows stand where the first match stood.
+        /// </summary>
+        internal static List<NgGender> KeepHidden(List<NgGender> stored, List<NgGender> shown, string queryKey)
+        {
+            if (string.IsNullOrEmpty(queryKey))
+                return shown;
+            int first = stored.FindIndex(item => item.Text.IndexOf(queryKey) >= 0);
+            stored.RemoveAll(item => item.Text.IndexOf(queryKey) >= 0);
+            stored.InsertRange(first < 0 ? stored.Count : first, shown);
+            return stored;
+        }
+
         private async void SysSet2_Loaded(object sender, RoutedEventArgs e)
         {
             try
@@ -286,6 +310,7 @@ namespace LayuiFundamentalElement.Views
                 this.SexDataGrid.IsActive = true;
                 await Task.Delay(2000);
                 ListData.Clear();
+                QueryKey = null;
                 var data = await LoadedListData();
                 this.SexDataGrid.ItemsSource = data;
                 this.SexDataGrid.IsActive = false;

@@ -2,9 +2,10 @@
  * Keeps an editable list of sample-type names, stored as one JSON array in a single configuration
  * entry. Loading and the query button read that entry through ConfigDAO into ListData. Delete and
  * add change only ListData and the grid, and nothing reaches storage until a save button
- * serializes the grid's rows back into a configuration entry. Every change rebuilds the grid from
- * ListData as a new ObservableCollection, and each save ends by reading the list back from
- * storage.
+ * serializes the grid's rows, with the rows a query hides, back into a configuration entry under
+ * the key suffixed with the current language, which ConfigDAO reads first. Every change rebuilds
+ * the grid from ListData as a new ObservableCollection, and each save ends by reading the list
+ * back from storage.
  */
 using LayuiFundamentalElement.ViewModels;
 using LayuiTemplate.Controls;
@@ -40,6 +41,11 @@ namespace LayuiFundamentalElement.Views
         /// </summary>
         private List<SysSet2.NgGender> ListData = new List<SysSet2.NgGender>();
 
+        /// <summary>
+        /// The text of the query that filters the grid, null while it shows the whole list.
+        /// </summary>
+        private string QueryKey;
+
         public SysSet3()
         {
             InitializeComponent();
@@ -53,7 +59,7 @@ namespace LayuiFundamentalElement.Views
         private List<SysSet2.NgGender> query()
         {
             List<SysSet2.NgGender> ListData = new List<SysSet2.NgGender>();
-            // Reads the entry named "_sample_type_" with no suffix.
+            // Reads "_sample_type_" with the current language appended when that entry exists.
             Config result = ((ConfigDAO)Telrerix.Data.DataHelp.getInstance().getDAO(typeof(ConfigDAO))).GetConfigByName("_sample_type_");
             if (result != null && !string.IsNullOrEmpty(result.Value))
             {
@@ -158,6 +164,7 @@ namespace LayuiFundamentalElement.Views
                 await Task.Delay(2000);
                 List<SysSet2.NgGender> result = await LoadedListData();
                 ListData.Clear();
+                QueryKey = null;
                 ListData.AddRange(result);
                 TypeDataGrid.ItemsSource = new ObservableCollection<SysSet2.NgGender>(ListData);
                 TypeDataGrid.IsActive = false;
@@ -174,8 +181,9 @@ namespace LayuiFundamentalElement.Views
                 case "query_btn":
                     // Filters the stored list by case-sensitive substring: an empty box keeps
                     // every row, and key "Ur" keeps "Urine" but "ur" does not. The filtered result
-                    // replaces ListData, so a later save writes only the rows still shown.
+                    // replaces ListData; a later save keeps the stored rows it hides.
                     string key = this.input_text.Text;
+                    QueryKey = key;
                     List<SysSet2.NgGender> list = query();
                     ListData.Clear();
                     foreach (SysSet2.NgGender item in list)
@@ -211,7 +219,7 @@ namespace LayuiFundamentalElement.Views
         {
             List<SysSet2.NgGender> rangeList = new List<SysSet2.NgGender>();
             // Reads rows through the grid's default view, so what gets saved follows what the grid
-            // currently holds rather than ListData.
+            // currently holds rather than ListData, with the stored rows a query hides.
             ICollectionView data = CollectionViewSource.GetDefaultView(TypeDataGrid.ItemsSource);
             if (data != null)
             {
@@ -233,6 +241,7 @@ namespace LayuiFundamentalElement.Views
                     }
                 }
             }
+            rangeList = SysSet2.KeepHidden(query(), rangeList, QueryKey);
             ConfigDAO dao = ((ConfigDAO)Telrerix.Data.DataHelp.getInstance().getDAO(typeof(ConfigDAO)));
             // The key is the prefix with MultiLanguage.Language appended.
             Config config = new Config()
@@ -252,6 +261,7 @@ namespace LayuiFundamentalElement.Views
             List<SysSet2.NgGender> list = query();
             ListData.Clear();
             ListData.AddRange(list);
+            QueryKey = null;
             this.TypeDataGrid.SelectedItem = null;
             this.TypeDataGrid.ItemsSource = new ObservableCollection<SysSet2.NgGender>(ListData);
             LayDialogParameter dialogParameter = new LayDialogParameter();
