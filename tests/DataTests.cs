@@ -68,9 +68,9 @@ namespace Telrerix.Tests
             Assert.Equal(name, Telrerix.Api.Api.getInstance().CurrentUser.Name);
 
             User user = users.GetAll(name.Substring(1)).Single();
-            Assert.True(users.ChangeUSerState(user.UserId));
+            Assert.True(users.ChangeUserState(user.UserId));
             Assert.Equal("err_002", users.login(name, "123456"));
-            Assert.True(users.ChangeUSerState(user.UserId));
+            Assert.True(users.ChangeUserState(user.UserId));
             Assert.True(users.InitPasswords(user.UserId, " 654321 "));
             Assert.Null(users.login(name, "654321"));
             Assert.False(users.InitPasswords("nobody", "1"));

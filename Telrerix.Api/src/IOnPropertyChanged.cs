@@ -2,6 +2,6 @@ namespace Telrerix.Api
 {
     public interface IOnPropertyChanged
     {
-        void OnPropertyChanged(IUser use);
+        void OnPropertyChanged(IUser user);
     }
 }

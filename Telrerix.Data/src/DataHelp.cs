@@ -34,7 +34,7 @@ namespace Telrerix.Data
         };
 
         private bool inited = false;
-        private const int VARCHER_LENGTH = 200;
+        private const int VARCHAR_LENGTH = 200;
         private string path;
         private DataHelp()
         {
@@ -98,7 +98,7 @@ namespace Telrerix.Data
                     {
                         try
                         {
-                            ins.CodeFirst.SetStringDefaultLength(VARCHER_LENGTH).InitTables(t);
+                            ins.CodeFirst.SetStringDefaultLength(VARCHAR_LENGTH).InitTables(t);
                         }
                         catch (Exception e)
                         {

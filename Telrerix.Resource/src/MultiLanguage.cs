@@ -84,11 +84,11 @@ namespace Telrerix.Resource
             }
         }
 
-        public static string TryFindResource(string resourseKey)
+        public static string TryFindResource(string resourceKey)
         {
             try
             {
-                return (Application.Current.Resources[resourseKey]) as string;
+                return (Application.Current.Resources[resourceKey]) as string;
             }
             catch
             {

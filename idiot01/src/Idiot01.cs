@@ -35,12 +35,12 @@ namespace idiot01
             string machineID = getValue(dic_MSH, 9);
             string machineType = getValue(dic_MSH, 3).Replace("-", "_");//机器类型
 
-            DateTime mshother = DateTime.ParseExact(getValue(dic_MSH, 6), "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture); //系统时间
-            string uuid = machineType + machineID + DateToTicks(mshother);
+            DateTime messageTime = DateTime.ParseExact(getValue(dic_MSH, 6), "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture); //系统时间
+            string uuid = machineType + machineID + DateToTicks(messageTime);
             result.UUID = uuid;
 
-            result.Sample.CreateTime = mshother;
-            result.Sample.SendTime = mshother;
+            result.Sample.CreateTime = messageTime;
+            result.Sample.SendTime = messageTime;
 
 
             Dictionary<int, string> dic_PID = dic["PID"] as Dictionary<int, string>;

@@ -138,7 +138,7 @@ namespace LayuiFundamentalElement.Views
                     }
                     string okpath = Path.Combine(savePath, fileName + ".pdf");
                     bool ok = false;
-                    int shibiao = 0;
+                    int attempts = 0;
                     // The conversion repeats until the PDF is larger than 1024 bytes or ten
                     // attempts have run. For example, saves of 600 and then 40,000 bytes stop
                     // after the second pass, and ten small saves still end the loop.
@@ -147,9 +147,9 @@ namespace LayuiFundamentalElement.Views
                         docViewer2.LoadFromFile(path);
                         docViewer2.SaveToFile(okpath);
                         docViewer2.CloseDocument();
-                        shibiao++;
+                        attempts++;
                         FileInfo finfo = new FileInfo(okpath);
-                        if (finfo.Length > 1024 || shibiao >= 10)
+                        if (finfo.Length > 1024 || attempts >= 10)
                         {
                             ok = true;
                             LogUtils.Info(this.GetType(), "file length："+ finfo.Length);

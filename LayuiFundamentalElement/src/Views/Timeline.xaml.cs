@@ -89,7 +89,7 @@ namespace LayuiFundamentalElement.Views
                 UserDAO userDAO = (UserDAO)DataHelp.getInstance().getDAO(typeof(UserDAO));
                 // On success the selection is cleared and the list reloaded, so the row shows its
                 // new state text before the success notice appears.
-                if (userDAO.ChangeUSerState(arg.UserId))
+                if (userDAO.ChangeUserState(arg.UserId))
                 {
                     UserDataGrid.SelectedItem = null;
                     doQuery();

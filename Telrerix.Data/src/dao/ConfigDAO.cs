@@ -34,11 +34,11 @@ namespace Telrerix.Data.dao
             return DataHelp.getInstance().Client.Saveable<Config>(list).ExecuteCommand() > 0;
         }
 
-        public bool saveOrUpdate(Config  list)
+        public bool saveOrUpdate(Config config)
         {
             try
             {
-                return DataHelp.getInstance().Client.Saveable<Config>(list).ExecuteCommand() > 0;
+                return DataHelp.getInstance().Client.Saveable<Config>(config).ExecuteCommand() > 0;
             }
             catch (Exception e)
             {
