@@ -284,9 +284,8 @@ namespace Aldedex{
 
 		private static long DateToTicks(DateTime? time)
 		{
-			System.DateTime dt1970 = time.HasValue ? time.Value : DateTime.Parse("1990-01-01");
-			var seconds = (dt1970.Ticks - 621355968000000000) / 10000000;
-			return seconds;
+			DateTime dt = time.HasValue ? time.Value : DateTime.Parse("1990-01-01");
+			return (dt.Ticks - 621355968000000000) / TimeSpan.TicksPerSecond;
 
 		}
     }

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using LayuiApp;
 using Telrerix.Data;
 using Telrerix.Data.dao;
 
@@ -17,7 +16,7 @@ namespace LayuiApp
         private CancellationTokenSource _cts;
         private static readonly string _broadcastAddress = System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"];
         private readonly IPAddress _broadcastIp = _broadcastAddress == null ? IPAddress.Broadcast : IPAddress.Parse(_broadcastAddress); // 255.255.255.255 unless App.config sets BroadcastAddress
-        private Telrerix.Data.dao.ConfigDAO ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
+        private ConfigDAO ud = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
 
         private static readonly DateTime _unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -110,7 +109,7 @@ namespace LayuiApp
         /// </summary>
         public void Stop()
         {
-            // 第一步：取消定时广播任务
+            // 取消定时广播任务
             _cts?.Cancel();
 
             // 等待定时任务退出
@@ -119,7 +118,7 @@ namespace LayuiApp
                 _timedBroadcastTask.Wait(10000);
             }
 
-            // 第二步：关闭UDP客户端
+            // 关闭UDP客户端
             if (_udpClient != null)
             {
                 try
@@ -133,7 +132,7 @@ namespace LayuiApp
                 }
             }
 
-            // 第三步：释放资源
+            // 释放资源
             if (_cts != null)
             {
                 _cts.Dispose();

@@ -52,7 +52,7 @@ namespace Telrerix.Utils
                 }
                 else
                 {
-                    rm.Trend = null; ;
+                    rm.Trend = null;
                 }
             }
 

@@ -207,8 +207,7 @@ namespace Telrerix.Utils
 
             }
 
-            ConfigDAO cDao2 = DataHelp.getInstance().getDAO(typeof(ConfigDAO)) as ConfigDAO;
-            data.items.Sort((IComparer<Items>)cDao2.GetIComparer());
+            data.items.Sort(cDao.GetIComparer());
 
 
             return data;

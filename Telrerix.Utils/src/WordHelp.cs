@@ -130,10 +130,10 @@ namespace Telrerix.Utils
             if (doc != null) 
             {
                 //添加检测项目列表
-                ITable tabeUp = DocumentFiller.getTable(doc, 2);
-                if (tabeUp != null)
+                ITable table = DocumentFiller.getTable(doc, 2);
+                if (table != null)
                 {
-                    DocumentFiller.addRows(tabeUp, data.items, l ,h);
+                    DocumentFiller.addRows(table, data.items, l ,h);
                 }
             }
             return doc;
@@ -141,16 +141,16 @@ namespace Telrerix.Utils
 
         private static ITable getTable(Document doc, int i)
         {
-            ITable tabeUp = null;
+            ITable table = null;
             try
             {
-                tabeUp = doc.Sections[0].Tables[i] as ITable;
+                table = doc.Sections[0].Tables[i] as ITable;
             }
             catch
             {
-                tabeUp = null;
+                table = null;
             }
-            return tabeUp;
+            return table;
         }
 
         private static void setStyle(TextRange range, bool bold)
@@ -182,10 +182,10 @@ namespace Telrerix.Utils
                 dataRow.Cells[5].AddParagraph().AppendText(item.Trend);
                 dataRow.Cells[6].AddParagraph().AppendText(item.Unit);
             }
-            int exisetRow = tabRowsInit - count;
-            if (exisetRow > 0)
+            int rest = tabRowsInit - count;
+            if (rest > 0)
             {
-                for (int i = 0; i < exisetRow; i++)
+                for (int i = 0; i < rest; i++)
                 {
                     table.AddRow();
                 }
@@ -309,8 +309,7 @@ namespace Telrerix.Utils
                     report.items.Add(item);
                 }
             }
-            ConfigDAO configDAO = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
-            report.items.Sort((IComparer<RowModel>)configDAO.GetIComparer());
+            report.items.Sort(cd.GetIComparer());
             //检测项目参考值列表
 
             foreach (var item in report.items)

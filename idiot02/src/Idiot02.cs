@@ -81,7 +81,7 @@ namespace idiot02
                     SampleID = r.Sample.InfoUUID,
                     Tag = testResults[20],
                     TagName = testResults[20],
-                    Result = testResults[21].Equals("No Sample") == true ? "" : testResults[21],
+                    Result = testResults[21].Equals("No Sample") ? "" : testResults[21],
                     Util = "",
                     Range = "",
                     Trend = ""

@@ -26,7 +26,7 @@ namespace LayuiFundamentalElement.Views
         {
             if (NgSocket.getInstance().IsRun)
             {
-                lis_port.Text = NgSocket.getInstance().Port.ToString() ?? "";
+                lis_port.Text = NgSocket.getInstance().Port.ToString();
                 List<string> list = NgSocket.getInstance().Monitor;
                 // With an empty Monitor list the address combo keeps its existing items untouched.
                 if (list.Count > 0)

@@ -293,7 +293,7 @@ namespace LayuiFundamentalElement.Views
                     parameter1.Add("Title", MultiLanguage.TryFindResource("notice"));
                     parameter1.Add("Message", MultiLanguage.TryFindResource("pdf_success"));
                     parameter1.Add("IsShowCancel", false);
-                    LayDialog.ShowDialog("DialogMessageView", parameter1); ;
+                    LayDialog.ShowDialog("DialogMessageView", parameter1);
                 }
             }
             else

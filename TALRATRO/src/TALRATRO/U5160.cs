@@ -34,12 +34,12 @@ namespace TALRATRO
             PipeParser parser = new PipeParser();
             EncodingCharacters encoding = new EncodingCharacters('|', "^~\\&");
 
-            NHapi.Model.V24.Message.ADT_A01 adt = parser.Parse(msg) as NHapi.Model.V24.Message.ADT_A01;
+            ADT_A01 adt = parser.Parse(msg) as ADT_A01;
             LogUtils.Info(typeof(U5160), "adt is null :" + (adt == null));
             if (adt != null)
             {
                 string obrString = findOBRString(msg);
-                NHapi.Model.V24.Segment.OBR obr = new NHapi.Model.V24.Segment.OBR(adt, new NHapi.Base.Parser.DefaultModelClassFactory());
+                OBR obr = new OBR(adt, new DefaultModelClassFactory());
                 parser.Parse(obr, obrString, encoding);
 
 
@@ -53,16 +53,16 @@ namespace TALRATRO
                 PID pid = adt.PID;
                 SPS patientSource = obr.SpecimenSource;
 
-                string ydlx = null;
+                string sampleType = null;
                 try
                 {
 
-                    ydlx = patientSource.SpecimenSourceNameOrCode.Identifier.Value.Replace("\r", "").Replace("\n", "");
+                    sampleType = patientSource.SpecimenSourceNameOrCode.Identifier.Value.Replace("\r", "").Replace("\n", "");
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
-                    ydlx = MultiLanguage.TryFindResource("unknown");
+                    sampleType = MultiLanguage.TryFindResource("unknown");
                 }
 
 
@@ -83,7 +83,7 @@ namespace TALRATRO
 
                 if (String.IsNullOrEmpty(detectionNumber))
                 {
-                    detectionNumber = timeOfMessage.Ticks.ToString() ?? "";
+                    detectionNumber = timeOfMessage.Ticks.ToString();
                 }
                 result.UUID = uuid;
                 result.SampleNumber = obr.FillerOrderNumber.Components[0].ToString();
@@ -94,7 +94,7 @@ namespace TALRATRO
                 result.Sample.InfoUUID = result.UUID;
                 result.Sample.Signature = result.UUID;
                 result.Sample.MachineType = machineType;
-                result.Sample.SampleType = ydlx;
+                result.Sample.SampleType = sampleType;
 
                 try
                 {
@@ -250,7 +250,7 @@ namespace TALRATRO
         {
 
             long ticks = (time.HasValue ? time.Value.Ticks : DateTime.Parse("1990-01-01").Ticks) - 621355968000000000;
-            return ticks / 10000000;
+            return ticks / TimeSpan.TicksPerSecond;
         }
     }
 

@@ -256,7 +256,7 @@ namespace Telrerix.Data.convertor
         private static long DateToTicks(DateTime? time)
         {
             long timeTicks = (time == null ? DateTime.Parse("1990-01-01").Ticks : time.Value.Ticks) - 621355968000000000L;
-            timeTicks /= 10000000L;
+            timeTicks /= TimeSpan.TicksPerSecond;
             return timeTicks;
         }
 
@@ -292,7 +292,7 @@ namespace Telrerix.Data.convertor
             LogUtils.Debug(typeof(MessageConvertor), "转换成对象：" + JsonConvert.SerializeObject(r));
 
             //  参数
-            ConfigDAO configDAO = (ConfigDAO)DataHelp.getInstance().getDAO((typeof(ConfigDAO)));
+            ConfigDAO configDAO = (ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO));
             SampleDAO sampleDAO = (SampleDAO)DataHelp.getInstance().getDAO(typeof(SampleDAO));
             ItemResultDAO itemResultDAO = (ItemResultDAO)DataHelp.getInstance().getDAO(typeof(ItemResultDAO));
             int lis_repeat = 0;//_lis_repeat_

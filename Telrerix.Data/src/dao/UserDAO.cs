@@ -32,7 +32,7 @@ namespace Telrerix.Data.dao
         /// 更改用户状态
         /// </summary>
         /// <returns></returns>
-        public bool ChangeUSerState(string arg0)
+        public bool ChangeUserState(string arg0)
         {
             SqlSugarClient ins = DataHelp.getInstance().Client;
             List<User> list = ins.Queryable<User>().Where(c => c.UserId.Equals(arg0)).Take(1)
@@ -72,12 +72,12 @@ namespace Telrerix.Data.dao
         /// <returns></returns>
         public string addNewUser(string arg)
         {
-            User list = this.GetByName(arg);
+            User user = this.GetByName(arg);
             SqlSugarClient ins = DataHelp.getInstance().Client;
-            if (list == null)
+            if (user == null)
             {
                 User model = new User();
-                model.UserId = Guid.NewGuid().ToString().Replace("-", ""); ;
+                model.UserId = Guid.NewGuid().ToString().Replace("-", "");
                 model.Name = arg;
                 model.State = 1;
                 model.CreateTime = DateTime.Now;
