@@ -113,7 +113,7 @@ namespace LayuiFundamentalElement.Views
         }
         /// <summary>
         /// Same pattern as ChangeState, but it sends the entered code to the DAO for the chosen
-        /// user; doAsync0 has already rejected an empty code.
+        /// user; doAsyncInitPasswords has already rejected an empty code.
         /// </summary>
         private void InitPasswords(User arg,string code)
         {
@@ -214,7 +214,7 @@ namespace LayuiFundamentalElement.Views
         /// Waits 200 ms, then stops with err_005 when the entered code is null or empty, so the DAO
         /// is never called with a blank password.
         /// </summary>
-        private async Task doAsync0(User selected,string code)
+        private async Task doAsyncInitPasswords(User selected,string code)
         {
             await Task.Delay(200);
             if (string.IsNullOrEmpty(code))
@@ -248,7 +248,7 @@ namespace LayuiFundamentalElement.Views
                 {
                     if (rest2.Result == LayuiTemplate.Enum.ButtonResult.OK)
                     {
-                        await doAsync0(selected, rest2.InputText);
+                        await doAsyncInitPasswords(selected, rest2.InputText);
                     }
                 });
             }

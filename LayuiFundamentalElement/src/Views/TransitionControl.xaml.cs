@@ -106,7 +106,7 @@ namespace LayuiFundamentalElement.Views
                 {
                     // Trend is computed from the new range and the current Result before the range
                     // is stored; the Result setter does the reverse with the stored range.
-                    setMyProperty(value, Result);
+                    setTrend(value, Result);
                     SetProperty(ref _range, value);
                 }
             }
@@ -122,24 +122,24 @@ namespace LayuiFundamentalElement.Views
                 get => _result;
                 set
                 {
-                    setMyProperty(_range, value);
+                    setTrend(_range, value);
                     SetProperty(ref _result, value);
                 }
             }
             public string Util { get; set; }
             /// <summary>
-            /// arg0 is a "min-max" range and arg1 the value, both parsed with the current culture.
+            /// range is a "min-max" range and result the value, both parsed with the current culture.
             /// With Range "3.5-5.0", a Result of "6.1" gives "↑", "2" gives "↓" and "4" gives "". A
             /// non-numeric value or bound, or a range that does not split into exactly two parts
             /// (such as "-1-2"), leaves Trend unchanged. A null Result converts to 0.
             /// </summary>
-            private void setMyProperty(string arg0, string arg1)
+            private void setTrend(string range, string result)
             {
                 double? val = null;
-                try { val = Convert.ToDouble(arg1); } catch { val = null; }
-                if (val.HasValue && arg0 != null)
+                try { val = Convert.ToDouble(result); } catch { val = null; }
+                if (val.HasValue && range != null)
                 {
-                    var rangeTxt = arg0.Split('-');
+                    var rangeTxt = range.Split('-');
                     if (rangeTxt.Length == 2)
                     {
                         try
