@@ -314,9 +314,8 @@ namespace LayuiFundamentalElement.ViewModels
         {
             await Task.Delay(100);
             List<Condition> list = new List<Condition>();
-            foreach (Condition con in (List<Condition>)obj)
+            foreach (Condition cond in (List<Condition>)obj)
             {
-                Condition cond = con;
                 if (!string.IsNullOrEmpty(cond.Key) && !string.IsNullOrEmpty(cond.Con) && !string.IsNullOrEmpty(cond.Val))
                 {
                     list.Add(cond);

@@ -48,24 +48,23 @@ namespace LayuiFundamentalElement.Views
         /// </summary>
         protected Document BuildDocument(ReportDataV2 data, string low, string hight)
         {
-            Config dao = ((ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO))).GetConfigByName("_image_path_");
+            Config config = ((ConfigDAO)DataHelp.getInstance().getDAO(typeof(ConfigDAO))).GetConfigByName("_image_path_");
             string imagePath = null;
-            if (dao != null && !string.IsNullOrEmpty(dao.Value))
+            if (config != null && !string.IsNullOrEmpty(config.Value))
             {
-                imagePath = Path.Combine(Environment.CurrentDirectory, "files", "images", dao.Value);
+                imagePath = Path.Combine(Environment.CurrentDirectory, "files", "images", config.Value);
             }
             else
             {
                 imagePath = null;
             }
-            Document workDoc = Telrerix.Utils.WordHelp.fillTemplate(
+            return Telrerix.Utils.WordHelp.fillTemplate(
                 data.Template,
                 data,
                 low,
                 hight,
                 imagePath
                 );
-            return workDoc;
         }
 
         /// <summary>
@@ -258,20 +257,20 @@ namespace LayuiFundamentalElement.Views
 
                         string file = Path.Combine(path, selectNgSampleCell.SampleID + ".pdf");
                         bool succ = false;
-                        int tl = 0;
+                        int attempts = 0;
                         // Repeats load, save and close until the PDF exceeds 1024 bytes or ten
-                        // passes have run. For example, a first pass giving 800 bytes sets tl to 1
+                        // passes have run. For example, a first pass giving 800 bytes sets attempts to 1
                         // and repeats; a second giving 50,000 bytes stops. If every pass stays at
-                        // or under 1024 bytes, tl reaching 10 ends the loop anyway. The length is
+                        // or under 1024 bytes, attempts reaching 10 ends the loop anyway. The length is
                         // logged once, on the last pass.
                         do
                         {
                             docViewer2.LoadFromFile(tempFile);
                             docViewer2.SaveToFile(file);
                             docViewer2.CloseDocument();
-                            tl++;
+                            attempts++;
                             FileInfo fi = new FileInfo(file);
-                            if (fi.Length > 1024 || tl >= 10)
+                            if (fi.Length > 1024 || attempts >= 10)
                             {
                                 succ = true;
                                 LogUtils.Info(this.GetType(), "file length：" + fi.Length);

@@ -217,7 +217,7 @@ namespace LayuiFundamentalElement.Views
 
         private void DoSave()
         {
-            List<SysSet2.NgGender> rangeList = new List<SysSet2.NgGender>();
+            List<SysSet2.NgGender> sampleTypes = new List<SysSet2.NgGender>();
             // Reads rows through the grid's default view, so what gets saved follows what the grid
             // currently holds rather than ListData, with the stored rows a query hides.
             ICollectionView data = CollectionViewSource.GetDefaultView(TypeDataGrid.ItemsSource);
@@ -230,7 +230,7 @@ namespace LayuiFundamentalElement.Views
                         // Copies only Text into new objects; items that fail the cast are skipped
                         // by the empty catch.
                         SysSet2.NgGender col = (SysSet2.NgGender)item;
-                        rangeList.Add(new SysSet2.NgGender()
+                        sampleTypes.Add(new SysSet2.NgGender()
                         {
                             Text = col.Text
                         });
@@ -241,13 +241,13 @@ namespace LayuiFundamentalElement.Views
                     }
                 }
             }
-            rangeList = SysSet2.KeepHidden(query(), rangeList, QueryKey);
+            sampleTypes = SysSet2.KeepHidden(query(), sampleTypes, QueryKey);
             ConfigDAO dao = ((ConfigDAO)Telrerix.Data.DataHelp.getInstance().getDAO(typeof(ConfigDAO)));
             // The key is the prefix with MultiLanguage.Language appended.
             Config config = new Config()
             {
                 Key = "_sample_type_" + MultiLanguage.Language,
-                Value = JsonConvert.SerializeObject(rangeList)
+                Value = JsonConvert.SerializeObject(sampleTypes)
             };
             // The stored value is a JSON array of objects carrying Text; the result flag only
             // picks the message key.

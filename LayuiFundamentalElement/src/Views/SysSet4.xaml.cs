@@ -258,8 +258,7 @@ namespace LayuiFundamentalElement.Views
                 {
                     if (rest.Result == ButtonResult.OK)
                     {
-                        NgRange item = selected;
-                        await doAsync(0, item);
+                        await doAsync(0, selected);
                     }
                 }));
             }

@@ -195,8 +195,7 @@ namespace LayuiFundamentalElement.Views
                 {
                     if (rest.Result == LayuiTemplate.Enum.ButtonResult.OK)
                     {
-                        var item = selected;
-                        await doAsync(0, item);
+                        await doAsync(0, selected);
                     }
                 });
             }

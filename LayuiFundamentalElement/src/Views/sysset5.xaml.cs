@@ -200,8 +200,7 @@ namespace LayuiFundamentalElement.Views   //基本要素表达式定义
                 {
                     if (rest.Result == ButtonResult.OK)
                     {
-                        var mm = selected;
-                        await doAsync(0, mm);
+                        await doAsync(0, selected);
                     }
                 });
             }

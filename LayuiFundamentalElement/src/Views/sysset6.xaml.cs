@@ -45,8 +45,8 @@ namespace LayuiFundamentalElement.Views   //基本要素乱码
             ExpDataGrid.IsActive = true;
             await Task.Delay(2000);
             ListData.Clear();
-            List<NgUnscramble> expressionList = await LoadedListData();
-            ListData.AddRange(expressionList);
+            List<NgUnscramble> unscrambleList = await LoadedListData();
+            ListData.AddRange(unscrambleList);
             ExpDataGrid.ItemsSource = new ObservableCollection<NgUnscramble>(ListData);
             ExpDataGrid.IsActive = false;
         }
@@ -76,18 +76,18 @@ namespace LayuiFundamentalElement.Views   //基本要素乱码
             List<NgUnscramble> list = new List<NgUnscramble>();
             // Rows are chosen by the current MultiLanguage.Language, so a different language shows
             // a different set of ranges.
-            List<Unscramble> expressions = DataHelp.getInstance().getDAO<UnscrambleDAO>().GetAll(Telrerix.Resource.MultiLanguage.Language);
+            List<Unscramble> unscrambles = DataHelp.getInstance().getDAO<UnscrambleDAO>().GetAll(Telrerix.Resource.MultiLanguage.Language);
             // A null or empty result gives an empty list and an empty grid.
-            if (expressions != null && expressions.Count > 0)
+            if (unscrambles != null && unscrambles.Count > 0)
             {
-                foreach (Unscramble expression in expressions)
+                foreach (Unscramble unscramble in unscrambles)
                 {
                     list.Add(new NgUnscramble()
                     {
-                        ID = expression.ID,
-                        Key = expression.Key,
-                        Low= expression.Low,
-                        High= expression.High
+                        ID = unscramble.ID,
+                        Key = unscramble.Key,
+                        Low= unscramble.Low,
+                        High= unscramble.High
                     });
                 }
             }
@@ -125,14 +125,13 @@ namespace LayuiFundamentalElement.Views   //基本要素乱码
             NgUnscramble selected = SelectedItem as NgUnscramble;
             if (selected != null)
             {
-                var selectSelectedRow = selected;               
                 var param = new LayDialogParameter();
                 param.Add("Title", Telrerix.Resource.MultiLanguage.TryFindResource("notice"));
                 param.Add("IsShowCancel", true);
                 // The selected row goes to the dialog under "object". The values saved afterwards
                 // are the Key, High and Low read back from the dialog result, not taken from this
                 // row.
-                param.Add("object", selectSelectedRow);
+                param.Add("object", selected);
                 LayDialog.ShowDialog("DialogUnscrambleView", param, async (rest)=> {
                     // Only a Yes result saves; any other result closes without writing anything.
                     if (rest.Result == ButtonResult.Yes)
@@ -273,8 +272,7 @@ namespace LayuiFundamentalElement.Views   //基本要素乱码
                     // for Yes.
                     if (rest.Result == ButtonResult.OK)
                     {
-                        var mm = selected;
-                        await doAsync(0, mm);
+                        await doAsync(0, selected);
                     }
                 });
             }
@@ -338,9 +336,9 @@ namespace LayuiFundamentalElement.Views   //基本要素乱码
         {
             // Runs the language query again and binds a new collection, discarding any grid state
             // that was not saved.
-            List<NgUnscramble> expressions = Query();
+            List<NgUnscramble> unscrambles = Query();
             ListData.Clear();
-            ListData.AddRange(expressions);
+            ListData.AddRange(unscrambles);
             ExpDataGrid.ItemsSource = new ObservableCollection<NgUnscramble>(ListData);
         }
     }
