@@ -145,23 +145,23 @@ namespace Telrerix.Data.convertor
                     {
                         Varies data = obx.GetObservationValue(0);
                         string valueType = obx.ValueType.Value;
-                        string result2 = "";
+                        string itemResult = "";
                         if ("NM".Equals(valueType))
                         {
-                            result2 = data.Data + "";
+                            itemResult = data.Data + "";
                             try
                             {
-                                result2 = NumberUtils.format(result2);
+                                itemResult = NumberUtils.format(itemResult);
                             }
                             catch
                             {
-                                result2 = data.Data + "";
+                                itemResult = data.Data + "";
                             }
 
                         }
                         else
                         {
-                            result2 = data.Data + "";
+                            itemResult = data.Data + "";
                         }
                         string reference = obx.ReferencesRange.Value;
                         try
@@ -187,7 +187,7 @@ namespace Telrerix.Data.convertor
                             SampleID = result.Sample.InfoUUID,
                             Tag = obx.ObservationSubId.Value,
                             TagName = obx.ObservationIdentifier.Identifier.Value,
-                            Result = result2,
+                            Result = itemResult,
                              
                             Util = obx.Units.Identifier.Value,
                             Range = reference,
